@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using Microsoft.SharePoint.Client;
@@ -56,7 +55,7 @@ namespace UI
         private void upload()
         {
 
-            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForAssembly())
             {
                 String data;
                 String filename = fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs";
@@ -125,7 +124,7 @@ namespace UI
             // make, model and ".vbs". For example, building B1, room 204, make M and model X give
             // .../PrinterScripts/B1204-MX.vbs. This must match the file name built in upload.
             datas = new string[2] { context.Url.ToString() + "/PrinterScripts/" + fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs", textBox1.Text };
-            Guid cust = new Guid("5B6AB860-2EC6-471E-919D-E209E11B3E73");
+            Guid cust = new Guid("258B877C-A031-4B3C-BF01-F6CA9A9FD0DD");
             customerList = context.Web.Lists.GetById(cust);
             ListItemCreationInformation listItemCreationInformation = new ListItemCreationInformation();
             ListItem listItem = customerList.AddItem(listItemCreationInformation);
@@ -139,6 +138,7 @@ namespace UI
             listItem["x"] = pt.X - 249;
             listItem["y"] = pt.Y - 40;
             listItem["building"] = fluff[0];
+            listItem["floor"] = fluff[1];
             listItem["room"] = textBox4.Text;
             listItem.Update();
 

@@ -33,7 +33,9 @@ namespace UI
             install.Width = 82;
             install.Height = 29;
             BitmapImage iconSource = new BitmapImage();
+            iconSource.BeginInit();
             iconSource.UriSource = new Uri("installButton.png", UriKind.Relative);
+            iconSource.EndInit();
                 Image i = new Image();
                 i.Source = iconSource;
                 install.Content = i;

@@ -35,8 +35,8 @@ namespace UI
         private int timerKey;
         private int closeKey;
         /// <summary>
-        /// Holds just the building of the current map. It is set in createMap and passed to
-        /// AddPrinter.
+        /// Holds the building and the floor of the current map. It is set in createMap and passed
+        /// to AddPrinter.
         /// </summary>
         private string[] fluff;
 
@@ -54,7 +54,9 @@ namespace UI
 
             draggingCirc = makeCircle();
             BitmapImage bgSource = new BitmapImage();
+            bgSource.BeginInit();
             bgSource.UriSource = new Uri("homePage.png", UriKind.Relative);
+            bgSource.EndInit();
             bg.Source = bgSource;
 
             context = ClientContext.Current;
@@ -117,14 +119,22 @@ namespace UI
         public void createMap(string img)
         {
             BitmapImage bgSource = new BitmapImage();
+            bgSource.BeginInit();
             bgSource.UriSource = new Uri(context.Url + "/Campus pictures/" + img + ".png");
+            bgSource.EndInit();
             bg.Source = bgSource;
             content.Children.Clear();
+            // The map stays in content, under the printers.
+            content.Children.Add(bg);
+            // img reads "<Building> Floor <n>": "Hall Floor 2" gives building "Hall" and flr "2".
+            // Only the one character after "Floor " is taken. A bare building name is its floor 0.
+            if (img.IndexOf(" Floor") < 0)
+            {
+                img += " Floor 0";
+            }
             string building = img.Substring(0, img.IndexOf(" Floor"));
-            // img must read "<Building> Floor <n>": "Hall Floor 2" gives building "Hall" and flr
-            // "2". Only the one character after "Floor " is taken.
             string flr = img.Substring(img.IndexOf("Floor") + 6, 1);
-            fluff = new string[] {building};
+            fluff = new string[] {building, flr};
 
 
 
