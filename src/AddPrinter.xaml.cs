@@ -72,6 +72,7 @@ namespace UI
                 myFile = new IsolatedStorageFileStream(filename, System.IO.FileMode.Open, storage);
                 byte[] buffer = new byte[myFile.Length];
                 myFile.Read(buffer, 0, (int)myFile.Length);
+                myFile.Close();
                 fc.Content = buffer;
                 fc.Url = filename;
                 Guid guid = new Guid("C81B8B0A-2185-4012-A893-4624F8FBADA2");
@@ -163,7 +164,7 @@ namespace UI
             List<string> model = new List<string>();
             foreach(ListItem l in models)
             {
-                if(l["Make"].ToString().Equals(comboBox1.SelectedValue.ToString()))
+                if(l["Make"].ToString().Equals(comboBox1.SelectedValue))
                 {
                     model.Add(l["Model"].ToString());
                 }

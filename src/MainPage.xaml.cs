@@ -312,15 +312,18 @@ namespace UI
             AddPrinter TMP = addPrinterPopup.Child as AddPrinter;
             string[] tmp = TMP.datareturn();
             placedCirc.Tag = tmp;
-            // Only MouseEnter is wired, so hovering the saved circle starts the same install popup
-            // timer as for loaded printers.
+            // Hovering the saved circle starts and leaving it cancels the same install popup timer
+            // as for loaded printers.
             placedCirc.MouseEnter += new MouseEventHandler(r_MouseEnter);
+            placedCirc.MouseLeave += new MouseEventHandler(r_MouseLeave);
+            addPrinterPopup.IsOpen = false;
             content.Children.Remove(addPrinterPopup);
         }
 
         private void cancleButton_Click(object sender, RoutedEventArgs e)
         {
             content.Children.Remove(placedCirc);
+            addPrinterPopup.IsOpen = false;
             content.Children.Remove(addPrinterPopup);
         }
 
