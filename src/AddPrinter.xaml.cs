@@ -20,7 +20,7 @@ namespace UI
         private ListItemCollection models;
         private ListItemCollection drivers;
         private string[] datas;
-        private string[] fluff;
+        private string[] buildingAndFloor;
         Point pt;
         private string[] datasValue;
 
@@ -38,11 +38,11 @@ namespace UI
             query.ViewXml = "<View><Query></Query><RowLimit>1000</RowLimit></View>";
             models = printerModels.GetItems(query);
             context.Load(models);
-            fluff = f;
+            buildingAndFloor = f;
             pt = p;
             // The controls are still empty here; saveButton_Click and upload rebuild this array
             // from the user's entries.
-            datas = new string[2] { context.Url.ToString()+"/PrinterScripts/"+fluff[0]+textBox4.Text+"-"+comboBox1.SelectionBoxItem+comboBox2.SelectedItem+".vbs" ,textBox1.Text};
+            datas = new string[2] { context.Url.ToString()+"/PrinterScripts/"+buildingAndFloor[0]+textBox4.Text+"-"+comboBox1.SelectionBoxItem+comboBox2.SelectedItem+".vbs" ,textBox1.Text};
             context.ExecuteQueryAsync(closeafter, null);
         }
         /* upload script */
@@ -58,11 +58,11 @@ namespace UI
             using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForAssembly())
             {
                 String data;
-                String filename = fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs";
+                String filename = buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs";
                 IsolatedStorageFileStream myFile = storage.OpenFile(filename, System.IO.FileMode.Create);
                 // The trailing quote closes the literal that the script line opens before Server,
                 // so Server must keep it.
-                String Server = "\\\\printserver.example\\2031CAT-" + VbsEscape(fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString()) + "\"";
+                String Server = "\\\\printserver.example\\2031CAT-" + VbsEscape(buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString()) + "\"";
                 data = "Set objNetwork = CreateObject(\"WScript.Network\")\n objNetwork.AddWindowsPrinterConnection \"" + Server + "\n objNetwork.SetDefaultPrinter \"" + Server;
                 myFile.Write(System.Text.Encoding.UTF8.GetBytes(data), 0, System.Text.Encoding.UTF8.GetBytes(data).Length);
                 myFile.Close();
@@ -80,7 +80,7 @@ namespace UI
                 Microsoft.SharePoint.Client.File f = listForUpload.RootFolder.Files.Add(fc);
                 context.Load(f);
                 storage.Dispose();
-                this.datas = new string[2] { context.Url.ToString() + "/PrinterScripts/" + fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs", textBox1.Text };
+                this.datas = new string[2] { context.Url.ToString() + "/PrinterScripts/" + buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs", textBox1.Text };
 
             }
             // The file added above is queued in the context and is only sent by this call.
@@ -124,13 +124,13 @@ namespace UI
             // The script URL is the site URL plus "/PrinterScripts/" plus building, room, "-",
             // make, model and ".vbs". For example, building B1, room 204, make M and model X give
             // .../PrinterScripts/B1204-MX.vbs. This must match the file name built in upload.
-            datas = new string[2] { context.Url.ToString() + "/PrinterScripts/" + fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs", textBox1.Text };
+            datas = new string[2] { context.Url.ToString() + "/PrinterScripts/" + buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs", textBox1.Text };
             Guid cust = new Guid("258B877C-A031-4B3C-BF01-F6CA9A9FD0DD");
             customerList = context.Web.Lists.GetById(cust);
             ListItemCreationInformation listItemCreationInformation = new ListItemCreationInformation();
             ListItem listItem = customerList.AddItem(listItemCreationInformation);
             // _x0020_ is how SharePoint encodes a space in a field's internal name.
-            listItem["Script_x0020_URL"] = context.Url.ToString() + "/PrinterScripts/" + fluff[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs";
+            listItem["Script_x0020_URL"] = context.Url.ToString() + "/PrinterScripts/" + buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs";
             listItem["Title"] = textBox1.Text;
             listItem["make"] = comboBox1.SelectionBoxItem.ToString();
             listItem["model"] = comboBox2.SelectedItem.ToString();
@@ -138,8 +138,8 @@ namespace UI
             // example, (300,100) saves x=51 and y=60.
             listItem["x"] = pt.X - 249;
             listItem["y"] = pt.Y - 40;
-            listItem["building"] = fluff[0];
-            listItem["floor"] = fluff[1];
+            listItem["building"] = buildingAndFloor[0];
+            listItem["floor"] = buildingAndFloor[1];
             listItem["room"] = textBox4.Text;
             listItem.Update();
 

@@ -38,7 +38,7 @@ namespace UI
         /// Holds the building and the floor of the current map. It is set in createMap and passed
         /// to AddPrinter.
         /// </summary>
-        private string[] fluff;
+        private string[] buildingAndFloor;
 
         private bool isAllowed;
         private bool enabled;
@@ -134,7 +134,7 @@ namespace UI
             }
             string building = img.Substring(0, img.IndexOf(" Floor"));
             string flr = img.Substring(img.IndexOf("Floor") + 6, 1);
-            fluff = new string[] {building, flr};
+            buildingAndFloor = new string[] {building, flr};
 
 
 
@@ -291,9 +291,9 @@ namespace UI
                 content.Children.Remove(draggingCirc);
                 content.Children.Add(placedCirc);
                 setCoord(placedCirc, p, 249, 40);
-                // AddPrinter gets the current building through fluff and the unadjusted pointer
-                // position.
-                AddPrinter apr = new AddPrinter(fluff, p);
+                // AddPrinter gets the current building through buildingAndFloor and the unadjusted
+                // pointer position.
+                AddPrinter apr = new AddPrinter(buildingAndFloor, p);
                 apr.cancleButton.Click += new RoutedEventHandler(cancleButton_Click);
                 apr.saveButton.Click += new RoutedEventHandler(saveButton_Click);
                 addPrinterPopup = new Popup();
