@@ -13,7 +13,7 @@ namespace UI
     public partial class AddPrinter : UserControl
     {
         private ClientContext context;
-        private List customerList;
+        private List listOfPrinters;
         private List listForUpload;
         private List printerModels;
         private List printerDrivers;
@@ -43,7 +43,7 @@ namespace UI
             // The controls are still empty here; saveButton_Click and upload rebuild this array
             // from the user's entries.
             datas = new string[2] { context.Url.ToString()+"/PrinterScripts/"+buildingAndFloor[0]+textBox4.Text+"-"+comboBox1.SelectionBoxItem+comboBox2.SelectedItem+".vbs" ,textBox1.Text};
-            context.ExecuteQueryAsync(closeafter, null);
+            context.ExecuteQueryAsync(OnModelsRequestSucceeded, null);
         }
         /* upload script */
         private void OnUploadRequestSucceeded(object sender, ClientRequestSucceededEventArgs args)
@@ -84,7 +84,7 @@ namespace UI
 
             }
             // The file added above is queued in the context and is only sent by this call.
-            context.ExecuteQueryAsync(thiss, null);
+            context.ExecuteQueryAsync(OnScriptUploadSucceeded, null);
             
         }
         private static string VbsEscape(string s)
@@ -94,11 +94,11 @@ namespace UI
             // becomes A""1.
             return s.Replace("\"", "\"\"").Replace("\r", "\" & Chr(13) & \"").Replace("\n", "\" & Chr(10) & \"");
         }
-        private void closeafter(object sender, ClientRequestSucceededEventArgs args)
+        private void OnModelsRequestSucceeded(object sender, ClientRequestSucceededEventArgs args)
         {
             Dispatcher.BeginInvoke(populateModels);
         }
-        private void thiss(object sender, ClientRequestSucceededEventArgs args)
+        private void OnScriptUploadSucceeded(object sender, ClientRequestSucceededEventArgs args)
         {
         }
         private void populateModels()
@@ -125,10 +125,10 @@ namespace UI
             // make, model and ".vbs". For example, building B1, room 204, make M and model X give
             // .../PrinterScripts/B1204-MX.vbs. This must match the file name built in upload.
             datas = new string[2] { context.Url.ToString() + "/PrinterScripts/" + buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs", textBox1.Text };
-            Guid cust = new Guid("258B877C-A031-4B3C-BF01-F6CA9A9FD0DD");
-            customerList = context.Web.Lists.GetById(cust);
+            Guid printersId = new Guid("258B877C-A031-4B3C-BF01-F6CA9A9FD0DD");
+            listOfPrinters = context.Web.Lists.GetById(printersId);
             ListItemCreationInformation listItemCreationInformation = new ListItemCreationInformation();
-            ListItem listItem = customerList.AddItem(listItemCreationInformation);
+            ListItem listItem = listOfPrinters.AddItem(listItemCreationInformation);
             // _x0020_ is how SharePoint encodes a space in a field's internal name.
             listItem["Script_x0020_URL"] = context.Url.ToString() + "/PrinterScripts/" + buildingAndFloor[0] + textBox4.Text + "-" + comboBox1.SelectionBoxItem.ToString() + comboBox2.SelectedItem.ToString() + ".vbs";
             listItem["Title"] = textBox1.Text;

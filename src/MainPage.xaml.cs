@@ -89,9 +89,9 @@ namespace UI
         {
             // ExecuteQueryAsync calls back off the UI thread, so control updates are posted to the
             // Dispatcher.
-            Dispatcher.BeginInvoke(Whatever);
+            Dispatcher.BeginInvoke(populateTree);
         }
-        private void Whatever()
+        private void populateTree()
         {
             TreeDataSource tmp = new TreeDataSource(allCampus);
             Tree.ItemsSource = tmp;
