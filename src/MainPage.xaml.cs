@@ -93,8 +93,7 @@ namespace UI
         }
         private void populateTree()
         {
-            TreeDataSource tmp = new TreeDataSource(allCampus);
-            Tree.ItemsSource = tmp;
+            Tree.ItemsSource = new TreeDataSource(allCampus);
             foreach (User user in printerAdmins)
             {
                 // Exact, case-sensitive login match. isAllowed gates the Add Printer button and
@@ -176,7 +175,7 @@ namespace UI
 
         private void r_MouseLeave(object sender, MouseEventArgs e)
         {
-            bool wasCleared = UIHelper.ClearTimeout(timerKey);
+            UIHelper.ClearTimeout(timerKey);
         }
 
         private void r_MouseEnter(object sender, MouseEventArgs e)
@@ -214,7 +213,7 @@ namespace UI
 
         private void pop_MouseEnter(object sender, MouseEventArgs e)
         {
-            bool wasCleared = UIHelper.ClearTimeout(closeKey);
+            UIHelper.ClearTimeout(closeKey);
         }
 
         private void popcont_MouseLeave(object sender, MouseEventArgs e)
@@ -309,9 +308,7 @@ namespace UI
 
         private void saveButton_Click(object sender, RoutedEventArgs e)
         {
-            AddPrinter TMP = addPrinterPopup.Child as AddPrinter;
-            string[] tmp = TMP.datareturn();
-            placedCirc.Tag = tmp;
+            placedCirc.Tag = ((AddPrinter)addPrinterPopup.Child).datareturn();
             // Hovering the saved circle starts and leaving it cancels the same install popup timer
             // as for loaded printers.
             placedCirc.MouseEnter += new MouseEventHandler(r_MouseEnter);

@@ -9,7 +9,6 @@ namespace UI
     {
         public TreeDataSource(ListItemCollection allCampus)
         {
-            Building tmpBuilding = new Building("");
             List<string> allBuildings = new List<string>();
             foreach (ListItem item in allCampus)
             {
@@ -22,7 +21,7 @@ namespace UI
             }
             foreach (string i in allBuildings)
             {
-                tmpBuilding = new Building(i);
+                Building building = new Building(i);
                 foreach (ListItem item in allCampus)
                 {
                     if (item["Building"].ToString().Equals(i))
@@ -32,16 +31,16 @@ namespace UI
                         // Floor 2", the form createMap splits apart.
                         if (item["Floor"].ToString().Equals("0"))
                         {
-                            tmpBuilding.Floors.Add(new Floor("Floor 1", item["Building"].ToString()));
+                            building.Floors.Add(new Floor("Floor 1", item["Building"].ToString()));
                         }
                         else
                         {
-                            tmpBuilding.Floors.Add(new Floor("Floor " + item["Floor"].ToString(),
+                            building.Floors.Add(new Floor("Floor " + item["Floor"].ToString(),
                                                     item["Building"].ToString() + " Floor " + item["Floor"].ToString()));
                         }
                     }
                 }
-                this.Add(tmpBuilding);
+                this.Add(building);
             }
         }
     }

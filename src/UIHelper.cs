@@ -37,8 +37,6 @@ namespace UI
         /// <returns>The hash code of the timer object. This can be used to cancel the function if necessary.</returns>
         public static int SetTimeout(int milliseconds, Action func)
         {
-            Random r = new Random();
-            int _d = r.Next(0, 1000000);
             DispatcherTimerContainingAction t = new DispatcherTimerContainingAction
             {
                 Interval = new TimeSpan(0, 0, 0, 0, milliseconds),
